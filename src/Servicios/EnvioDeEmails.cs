@@ -60,9 +60,8 @@ namespace Dalrazo.Emails.Servicios
                 l_mensaje.To.Add((string)l_receptor);
 
             // A subject read from a file may end in a line break, which is not valid in a header.
-            // Only Environment.NewLine is replaced, so a bare "\n" or "\r" from a file saved on
-            // another platform is left in place.
-            l_mensaje.Subject = p_asunto.Replace(Environment.NewLine, " ");
+            // Every line ending ("\r\n", "\n" or "\r", whatever the platform) becomes a space.
+            l_mensaje.Subject = p_asunto.ReplaceLineEndings(" ");
             l_mensaje.SubjectEncoding = Encoding.UTF8;
             l_mensaje.Body = p_html;
             l_mensaje.BodyEncoding = Encoding.UTF8;

@@ -111,6 +111,18 @@ namespace Dalrazo.Emails.Pruebas
         }
 
         [Fact]
+        public void EnvioDeEmailsDejaEnUnaLineaElAsuntoConCualquierFinDeLinea()
+        {
+            IEnvioDeEmails l_envio = this.Crea(typeof(EnvioDeEmails));
+
+            l_envio.Envia(this.de, new Email("ana@ejemplo.com"), "Pedido\r\n7\r\n", "<p>Hola</p>");
+            l_envio.Envia(this.de, new Email("ana@ejemplo.com"), "Pedido\n7\n", "<p>Hola</p>");
+
+            Assert.Equal(2, this.servidor.ReceivedEmailCount);
+            Assert.All(Enumerable.Range(0, 2).Select(this.Recibido), p_mensaje => Assert.Equal("Pedido 7", p_mensaje.Subject));
+        }
+
+        [Fact]
         public void EnviaDePlantillaMandaElAsuntoLiteralYUnCuerpoVacioSinFichero()
         {
             IEnvioDeEmails l_envio = this.Crea(typeof(EnvioDeEmailsMailkit));
