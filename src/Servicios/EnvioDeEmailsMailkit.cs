@@ -105,9 +105,9 @@ namespace Dalrazo.Emails.Servicios
 
             using MailKit.Net.Smtp.SmtpClient client = new();
 
-            // The Ssl option is ignored here. TLS is negotiated with STARTTLS only if the server
-            // offers it; otherwise the connection continues in plain text.
-            client.Connect(this.opciones.Host, this.opciones.Puerto, MailKit.Security.SecureSocketOptions.StartTlsWhenAvailable);
+            // As in EnvioDeEmails, Ssl requires STARTTLS (a server that does not offer it is
+            // refused); without Ssl the connection stays in plain text.
+            client.Connect(this.opciones.Host, this.opciones.Puerto, this.opciones.Ssl ? MailKit.Security.SecureSocketOptions.StartTls : MailKit.Security.SecureSocketOptions.None);
 
             // An empty or null user skips AUTH, so the mail goes out unauthenticated.
             if (!string.IsNullOrEmpty(this.opciones.Usuario))

@@ -93,6 +93,17 @@ namespace Dalrazo.Emails.Pruebas
             }
         }
 
+        [Theory]
+        [InlineData(typeof(EnvioDeEmails), typeof(SmtpException))]
+        [InlineData(typeof(EnvioDeEmailsMailkit), typeof(NotSupportedException))]
+        public void ConSslNoSeEnviaAUnServidorSinStartTls(Type p_tipo, Type p_excepcion)
+        {
+            IEnvioDeEmails l_envio = this.Crea(p_tipo, true);
+
+            Assert.Throws(p_excepcion, () => l_envio.Envia(this.de, new Email("ana@ejemplo.com"), "Asunto", "<p>Hola</p>"));
+            Assert.Equal(0, this.servidor.ReceivedEmailCount);
+        }
+
         [Fact]
         public void EnviaDePlantillasLeeLaCarpetaDeLaRutaEInterpolaElTexto()
         {
