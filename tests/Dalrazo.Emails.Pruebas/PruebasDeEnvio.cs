@@ -40,12 +40,11 @@ namespace Dalrazo.Emails.Pruebas
             return MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(this.servidor.ReceivedEmail[p_indice].Data)));
         }
 
-        private string Plantilla(string p_ruta, string p_texto)
+        private void Plantilla(string p_ruta, string p_texto)
         {
             string l_ruta = Path.Combine(this.carpeta, p_ruta);
             Directory.CreateDirectory(Path.GetDirectoryName(l_ruta));
             File.WriteAllText(l_ruta, p_texto);
-            return l_ruta;
         }
 
         [Theory]
