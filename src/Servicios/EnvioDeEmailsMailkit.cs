@@ -71,17 +71,13 @@ namespace Dalrazo.Emails.Servicios
                 // This projection is lazy. Each MimePart, and its file name, is created while the
                 // loop below adds it.
                 IEnumerable<MimePart> l_adjuntos = p_adjuntos.Select(p_adjunto =>
+                    new MimePart(p_adjunto.TipoMime)
                     {
-                        MimePart l_parte = new(p_adjunto.TipoMime)
-                        {
-                            Content = new MimeContent(p_adjunto.Contenido, ContentEncoding.Default),
-                            ContentDisposition = new ContentDisposition(ContentDisposition.Attachment),
-                            ContentTransferEncoding = ContentEncoding.Base64,
-                            FileName = NombreDeFichero(p_adjunto)
-                        };
-                        return l_parte;
-                    }
-                    );
+                        Content = new MimeContent(p_adjunto.Contenido, ContentEncoding.Default),
+                        ContentDisposition = new ContentDisposition(ContentDisposition.Attachment),
+                        ContentTransferEncoding = ContentEncoding.Base64,
+                        FileName = NombreDeFichero(p_adjunto)
+                    });
                 Multipart l_cuerpo = new("mixed")
                 {
                     new TextPart(MimeKit.Text.TextFormat.Html) { Text = p_html }
