@@ -111,7 +111,7 @@ namespace Dalrazo.Emails.Servicios
         #endregion
         
 
-        #region *DePlantillasDatosDinamicos
+        #region *DePlantillaDatosDinamicos
 
         /// <summary>
         /// Manda un email a una dirección de correo electrónico. Obtiene el texto del Email a partir de ficheros de una determinada ruta, cuyos datos son
